@@ -3,6 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
+[assembly: BootstrapperApplication(typeof(Sony.InstallerBootstrapper.InstallerMain))]
+
 namespace Sony.InstallerBootstrapper
 {
     /// <summary>

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System.IO;
 using File = System.IO.File;
 using System.Runtime.InteropServices;
@@ -103,6 +103,7 @@ namespace Sony.InstallerBootstrapper
             IsThinking = false;
             Bootstrapper = bootstrapper;
             Bootstrapper.DetectComplete += OnDetectComplete;
+            Bootstrapper.DetectUpdateComplete += OnDetectUpdateComplete;
             Bootstrapper.ApplyComplete += OnApplyComplete;
             Bootstrapper.PlanComplete += OnPlanComplete;
 
