@@ -18,9 +18,8 @@ namespace Sony.InstallerBootstrapper
         private string mixpanelStr;
 
         /// <summary>
-        /// Takes the string handed to BeginInstallation when Awake runs. It is subscribed to the
-        /// view model for the life of the process, so each instance keeps receiving Progress
-        /// changes.
+        /// Takes the string handed to BeginInstallation when Awake runs. It follows the view
+        /// model's Progress until it moves on to the next pane.
         /// </summary>
         public InstallProgressControl(string mixpanelStr)
         {
@@ -35,10 +34,12 @@ namespace Sony.InstallerBootstrapper
         {
             if (e.PropertyName.Equals("Progress"))
             {
-                // Reruns the bar handler with the view model's Progress as both old and new value.
-                // The handler reads InstallProgressBar.Value, not the event args, so the bar must
-                // already reflect Progress.
-                InstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress));
+                // Reruns the bar handler on the UI thread, as Progress is raised from engine
+                // callbacks, with the view model's Progress as both old and new value. The handler
+                // reads InstallProgressBar.Value, not the event args, so the bar must already
+                // reflect Progress.
+                InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                    InstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress))));
             }
         }
 
@@ -46,9 +47,10 @@ namespace Sony.InstallerBootstrapper
         {
             MainViewModel.Bootstrapper.Engine.Log(LogLevel.Standard, String.Format("Progress is at {0}/{1}", InstallProgressBar.Value, InstallProgressBar.Maximum));
             // Value can reach Maximum (100) more than once, from the bar's own event and from the
-            // view model relay, so the step below may run repeatedly.
-            if (InstallProgressBar.Value >= InstallProgressBar.Maximum)
+            // view model relay, so the step below runs only while this pane is shown.
+            if (InstallProgressBar.Value >= InstallProgressBar.Maximum && MainViewModel.Instance().CurrentView == this)
             {
+                MainViewModel.Instance().PropertyChanged -= InstallProgressControl_PropertyChanged;
                 MainViewModel.Instance().NextVisible = true;
                 MainViewModel.Instance().NextEnabled = true;
                 CurrentTask.Text = LocalizationProvider.Get("ProgressDlgProgressBar");

@@ -26,6 +26,7 @@ namespace Sony.InstallerBootstrapper
             // Captured before any UI is built so other code can marshal Burn engine callbacks back
             // onto this thread.
             BootstrapperDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
+            int exitCode;
             try
             {
                 Engine.Log(LogLevel.Verbose, "Initializing UI");
@@ -38,18 +39,19 @@ namespace Sony.InstallerBootstrapper
                 // Blocks until the dispatcher is shut down; everything after this runs only once
                 // the UI has finished.
                 System.Windows.Threading.Dispatcher.Run();
-
+                exitCode = MainViewModel.Instance().ApplyStatus;
             }
             catch (Exception e)
             {
                 // Any exception during setup or the message loop is shown to the user rather than
                 // ending the process silently.
                 MessageBox.Show(e.ToString());
+                exitCode = e.HResult;
             }
 
-            // Always reports exit code zero to the engine, even when an exception was caught
-            // above.
-            Engine.Quit(0);
+            // Reports the status of the last apply to the engine, or the failure of an exception
+            // caught above.
+            Engine.Quit(exitCode);
         }
     }
 }

@@ -74,10 +74,10 @@ namespace Sony.InstallerBootstrapper
 
             RelatedProducts = EnumerateRelatedProducts(UpgradeCode, renderer);
 
-            MessageBox.Show("test");
+            MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, "test");
             foreach(var v in RelatedProducts)
             {
-                MessageBox.Show(v.Version.ToString());
+                MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, v.Version.ToString());
             }
         }
 
@@ -98,7 +98,7 @@ namespace Sony.InstallerBootstrapper
             var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Product");
             var mgmtObjects = searcher.Get();
 
-            MessageBox.Show(string.Format("mgmtObjects.Count: {0}", mgmtObjects.Count));
+            MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, string.Format("mgmtObjects.Count: {0}", mgmtObjects.Count));
 
             if (renderer != null)
             {
@@ -111,17 +111,17 @@ namespace Sony.InstallerBootstrapper
 
             foreach (ManagementObject m in mgmtObjects)
             {
-                if (m != null && m["PackageCode"] != null)
+                // Products without a cached package, or whose package has no UpgradeCode, are
+                // skipped.
+                if (m != null && m["PackageCode"] != null && m["PackageCache"] != null && System.IO.File.Exists(m["PackageCache"].ToString()))
                 {
-                    // Opens the cached package read-only; this throws if PackageCache is null or
-                    // the file is gone.
                     using (var package = new Database(m["PackageCache"].ToString(), DatabaseOpenMode.ReadOnly))
                     {
-                        // Guid.Parse throws if the package has no UpgradeCode property.
-                        if (Guid.Parse(package.ExecutePropertyQuery("UpgradeCode")) == upgradeCode)
+                        Guid packageUpgradeCode;
+                        if (Guid.TryParse(package.ExecutePropertyQuery("UpgradeCode"), out packageUpgradeCode) && packageUpgradeCode == upgradeCode)
                         {
                             res.Add(new MSIMetadata(
-                                Guid.Parse(m["PackageCode"].ToString()),
+                                Guid.Parse(m["IdentifyingNumber"].ToString()),
                                 package.ExecutePropertyQuery("ProductName"),
                                 package.ExecutePropertyQuery("ProductVersion"),
                                 m));

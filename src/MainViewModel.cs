@@ -71,6 +71,11 @@ namespace Sony.InstallerBootstrapper
 
         internal bool IsSilent;
 
+        /// <summary>
+        /// Status of the last apply, handed to the engine as the exit code.
+        /// </summary>
+        internal int ApplyStatus;
+
 
         private int cacheProgress;
         private int executeProgress;
@@ -208,22 +213,36 @@ namespace Sony.InstallerBootstrapper
 
                         StringBuilder subKey = new StringBuilder(1024);
                         // Index 0 asks for the first product registered under the upgrade code,
-                        // and its product code is written into the 1024-character buffer.
-                        MsiEnumRelatedProducts(code, 0, 0, subKey);
-                        Process process = new Process
+                        // and its product code is written into the 1024-character buffer. Zero
+                        // means one was found; with no product, or no code, nothing is removed.
+                        if (MsiEnumRelatedProducts(code, 0, 0, subKey) == 0)
                         {
-                            StartInfo =
+                            using (Process process = new Process
                             {
-                                FileName = "msiexec",
-                                WorkingDirectory = @"C:\temp\",
-                                Arguments = " /uninstall " + subKey.ToString(),
-                                Verb = "runas",
+                                StartInfo =
+                                {
+                                    FileName = "msiexec",
+                                    WorkingDirectory = Path.GetTempPath(),
+                                    Arguments = " /uninstall " + subKey.ToString(),
+                                    Verb = "runas",
+                                }
+                            })
+                            {
+                                try
+                                {
+                                    process.Start();
+                                    // Blocks until msiexec exits, so the removal finishes before the
+                                    // version checks and the window below.
+                                    process.WaitForExit();
+                                }
+                                catch (System.ComponentModel.Win32Exception ex)
+                                {
+                                    // msiexec did not start, as when the user declines elevation;
+                                    // the wizard is shown all the same.
+                                    Bootstrapper.Engine.Log(LogLevel.Error, "Could not remove the related msi: " + ex.Message);
+                                }
                             }
-                        };
-                        process.Start();
-                        // Blocks until msiexec exits, so the removal finishes before the version
-                        // checks and the window below.
-                        process.WaitForExit();
+                        }
                     }
 
                     if (RelatedProducts.Count > 0)
@@ -574,6 +593,7 @@ namespace Sony.InstallerBootstrapper
 
         internal void OnApplyComplete(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ApplyCompleteEventArgs args)
         {
+            ApplyStatus = args.Status;
             // Decimal form of 0x800704C2.
             if (args.Status == -2147023294) // 0x800704C2 is ERROR_CANCELLED - this means the user clicked "No" in UAC
             {

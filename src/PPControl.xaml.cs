@@ -51,9 +51,11 @@ namespace Sony.InstallerBootstrapper
                         MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, "Populating Schemes");
 
                         var bytes = new MemoryStream();
-                        Assembly.GetExecutingAssembly()
-                                .GetManifestResourceStream("Sony.InstallerBootstrapper.EmbeddedAssets.scheme.csv")
-                                .CopyTo(bytes);
+                        using (var resource = Assembly.GetExecutingAssembly()
+                                .GetManifestResourceStream("Sony.InstallerBootstrapper.EmbeddedAssets.scheme.csv"))
+                        {
+                            resource.CopyTo(bytes);
+                        }
                         // The stream must be rewound after CopyTo, or the parser would start at
                         // the end and read no rows.
                         bytes.Seek(0, SeekOrigin.Begin);
@@ -352,8 +354,8 @@ namespace Sony.InstallerBootstrapper
 
             var splitCulture_Split = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
             var lang_Split = splitCulture_Split[0];
-            // Throws IndexOutOfRange for a neutral culture name with no region part, such as "en".
-            var region_Split = splitCulture_Split[1];
+            // Empty for a culture name with no region part, such as "en" or the invariant culture.
+            var region_Split = splitCulture_Split.Length > 1 ? splitCulture_Split[1] : "";
 
             var textRange2 = textRange;
 

@@ -26,16 +26,19 @@ namespace Sony.InstallerBootstrapper
         {
             if (e.PropertyName.Equals("Progress"))
             {
-                UninstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress));
+                // Progress is raised from engine callbacks, so the bar is read on the UI thread.
+                InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                    UninstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress))));
             }
         }
 
         private void UninstallProgressBar_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            // Move to next pane when progress bar reaches maximum
-            if (this.UninstallProgressBar.Value >= this.UninstallProgressBar.Maximum)
+            // Move to next pane when progress bar reaches maximum, once, while this pane is shown
+            if (this.UninstallProgressBar.Value >= this.UninstallProgressBar.Maximum && MainViewModel.Instance().CurrentView == this)
             {
                 var viewModel = MainViewModel.Instance();
+                viewModel.PropertyChanged -= UninstallProgressControl_PropertyChanged;
                 viewModel.NextVisible = true;
                 viewModel.NextEnabled = true;
 
