@@ -23,8 +23,8 @@ namespace Sony.InstallerBootstrapper
             // Button captions are set once here, so later changes to NextText in the view model do
             // not reach this button.
             this.Window.Title = LocalizationProvider.Get("AdvancedWelcomeEulaDlg_Title");
-            this.NextText.Content = MainViewModel.Instance().NextText;
-            this.BackText.Content = LocalizationProvider.Get("WixUIBack");
+            this.NextButton.Content = MainViewModel.Instance().NextText;
+            this.BackButton.Content = LocalizationProvider.Get("WixUIBack");
             MainViewModel.Instance().ExitText = LocalizationProvider.Get("WixUICancel");
         }
 

@@ -49,14 +49,14 @@ namespace Sony.InstallerBootstrapper
             return instance;
         }
 
-        IInstallerPane __currentView;
+        IInstallerPane currentView;
         public IInstallerPane CurrentView
         {
-            get { return __currentView; }
+            get { return currentView; }
             set 
             { 
-                __currentView = value;
-                uiContent = __currentView.AsUserControl();
+                currentView = value;
+                uiContent = currentView.AsUserControl();
 
                 RaisePropertyChanged("CurrentView");
                 RaisePropertyChanged("UIContent");
@@ -196,26 +196,26 @@ namespace Sony.InstallerBootstrapper
                     if(relatedMsiInstalled && RelatedProducts.Count == 0)
                     {
                         Bootstrapper.Engine.Log(LogLevel.Standard, "Related msi installed.");
-                        string code = "";
+                        string upgradeCode = "";
                         string locProductName = LocalizationProvider.ProductName;
                         if(locProductName.ToLower().Contains("browse"))
                         {
-                            code = "{298C7676-BA34-4FCF-97B2-0F2EA893EF14}";
+                            upgradeCode = "{298C7676-BA34-4FCF-97B2-0F2EA893EF14}";
                         }
                         else if (locProductName.ToLower().Contains("edit"))
                         {
-                            code = "{9B039E0D-77FF-4F78-9682-E25DEE95E19C}";
+                            upgradeCode = "{9B039E0D-77FF-4F78-9682-E25DEE95E19C}";
                         }
                         else if (locProductName.ToLower().Contains("prepare"))
                         {
-                            code = "{D487A040-DDB0-46CE-845E-EB6D46DA40A6}";
+                            upgradeCode = "{D487A040-DDB0-46CE-845E-EB6D46DA40A6}";
                         }
 
-                        StringBuilder subKey = new StringBuilder(1024);
+                        StringBuilder productCode = new StringBuilder(1024);
                         // Index 0 asks for the first product registered under the upgrade code,
                         // and its product code is written into the 1024-character buffer. Zero
                         // means one was found; with no product, or no code, nothing is removed.
-                        if (MsiEnumRelatedProducts(code, 0, 0, subKey) == 0)
+                        if (MsiEnumRelatedProducts(upgradeCode, 0, 0, productCode) == 0)
                         {
                             using (Process process = new Process
                             {
@@ -223,7 +223,7 @@ namespace Sony.InstallerBootstrapper
                                 {
                                     FileName = "msiexec",
                                     WorkingDirectory = Path.GetTempPath(),
-                                    Arguments = " /uninstall " + subKey.ToString(),
+                                    Arguments = " /uninstall " + productCode.ToString(),
                                     Verb = "runas",
                                 }
                             })
@@ -493,11 +493,11 @@ namespace Sony.InstallerBootstrapper
             // This strips a trailing version word. If the text after the last space contains a
             // dot, only the part before that space is kept: "App Suite 1.2" becomes "App Suite".
             // Text with no space, or no dot after the last space, is used unchanged.
-            int lastDotTerm = product.LastIndexOf(" ");
+            int lastSpace = product.LastIndexOf(" ");
             string appName;
-            if (product.LastIndexOf(".") > lastDotTerm && lastDotTerm != -1)
+            if (product.LastIndexOf(".") > lastSpace && lastSpace != -1)
             {
-                appName = product.Substring(0, lastDotTerm);
+                appName = product.Substring(0, lastSpace);
             }
             else
             {

@@ -39,14 +39,14 @@ namespace Sony.InstallerBootstrapper
             /// </summary>
             public static readonly RegionCategory DefaultRegionCategory = RegionCategory.AP;
 
-            private static Dictionary<string, RegionCategory> __scheme = null;
+            private static Dictionary<string, RegionCategory> scheme = null;
             protected static Dictionary<string, RegionCategory> Scheme
             {
                 get
                 {
                     // Loaded lazily on first access and then cached for the process. There is no
                     // locking, so first use is expected on the UI thread.
-                    if (__scheme == null)
+                    if (scheme == null)
                     {
                         MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, "Populating Schemes");
 
@@ -60,7 +60,7 @@ namespace Sony.InstallerBootstrapper
                         // the end and read no rows.
                         bytes.Seek(0, SeekOrigin.Begin);
 
-                        __scheme = new Dictionary<string, RegionCategory>();
+                        scheme = new Dictionary<string, RegionCategory>();
 
                         using (TextFieldParser parser = new TextFieldParser(bytes))
                         {
@@ -87,7 +87,7 @@ namespace Sony.InstallerBootstrapper
                                 MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, "Processing '" + key + "'/'" + value + "'");
 
                                 // Duplicate keys are allowed; the row read last wins.
-                                if (__scheme.ContainsKey(key))
+                                if (scheme.ContainsKey(key))
                                 {
                                     MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, "Warning: Duplicate key \"" + key + "\" in scheme. The newer value will overwrite the older one.");
                                 }
@@ -95,38 +95,38 @@ namespace Sony.InstallerBootstrapper
                                 switch (value)
                                 {
                                     case "JP":
-                                        __scheme[key] = RegionCategory.JP;
+                                        scheme[key] = RegionCategory.JP;
                                         break;
 
                                     case "US":
-                                        __scheme[key] = RegionCategory.US;
+                                        scheme[key] = RegionCategory.US;
                                         break;
 
                                     case "USOTHER":
-                                        __scheme[key] = RegionCategory.USOTHER;
+                                        scheme[key] = RegionCategory.USOTHER;
                                         break;
 
                                     case "EU":
-                                        __scheme[key] = RegionCategory.EU;
+                                        scheme[key] = RegionCategory.EU;
                                         break;
 
                                     case "CN":
-                                        __scheme[key] = RegionCategory.CN;
+                                        scheme[key] = RegionCategory.CN;
                                         break;
 
                                     case "AP":
-                                        __scheme[key] = RegionCategory.AP;
+                                        scheme[key] = RegionCategory.AP;
                                         break;
 
                                     default:
                                         MainViewModel.Bootstrapper.Engine.Log(LogLevel.Verbose, string.Format("Unknown region category \"{0}\". Defaulting to \"{1}\".", row[1], RegionCategory.AP));
-                                        __scheme[key] = RegionCategory.AP;
+                                        scheme[key] = RegionCategory.AP;
                                         break;
                                 }
                             }
                         }
                     }
-                    return __scheme;
+                    return scheme;
                 }
             }
 
@@ -168,7 +168,7 @@ namespace Sony.InstallerBootstrapper
             /// <summary>
             /// Every category returns false, so no region pre-ticks the privacy-policy box.
             /// </summary>
-            public static bool DefaultprivacypolicyCheckbox(RegionCategory rc)
+            public static bool DefaultPrivacyPolicyCheckbox(RegionCategory rc)
             {
                 switch (rc)
                 {
@@ -307,7 +307,7 @@ namespace Sony.InstallerBootstrapper
             var regionCode = LocalizationProvider.RegionCode;
             PPRegionManager.RegionCategory regionCategory = PPRegionManager.GetCategory(regionCode);
 
-            defaultPrivacyCheck = PPRegionManager.DefaultprivacypolicyCheckbox(regionCategory);
+            defaultPrivacyCheck = PPRegionManager.DefaultPrivacyPolicyCheckbox(regionCategory);
             // Pre-acceptance happens at most once per session, tracked through
             // mvm.DefaultCheckState.
             if (mvm.DefaultCheckState != true)   
@@ -352,16 +352,16 @@ namespace Sony.InstallerBootstrapper
             var region = LocalizationProvider.getReginTwoStrings( locales );
             var lang = LocalizationProvider.getLangTwoStrings(locales);
 
-            var splitCulture_Split = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
-            var lang_Split = splitCulture_Split[0];
+            var cultureParts = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
+            var language = cultureParts[0];
             // Empty for a culture name with no region part, such as "en" or the invariant culture.
-            var region_Split = splitCulture_Split.Length > 1 ? splitCulture_Split[1] : "";
+            var region_Split = cultureParts.Length > 1 ? cultureParts[1] : "";
 
             var textRange2 = textRange;
 
             // Replaces the document loaded just above, because textRange2 refers to the same
             // TextRange object.
-            textRange2.Load(LocalizationProvider.GetNewPP(PPRegionManager.GetCategory(regionCode).ToString(), lang_Split), DataFormats.Rtf);
+            textRange2.Load(LocalizationProvider.GetNewPP(PPRegionManager.GetCategory(regionCode).ToString(), language), DataFormats.Rtf);
 
             PPAcceptance.Visibility = PPRegionManager.DisplayConsentCheckbox(regionCategory) ? Visibility.Visible : Visibility.Hidden;
             MixpanelAcceptance.Visibility = PPRegionManager.DisplayMixpanelCheckbox(regionCategory) ? Visibility.Visible : Visibility.Hidden;
