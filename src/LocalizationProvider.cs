@@ -64,28 +64,6 @@ namespace Sony.InstallerBootstrapper
             return GetAsset("PP_" + category + "_" + lang + ".rtf") ?? GetPP();
         }
 
-        public static string GetLocales()
-        {
-            return CultureInfo.CurrentCulture.Name;
-        }
-
-        /// <summary>
-        /// The region part of a culture name: "US" for "en-US", empty for a neutral name such as "en".
-        /// </summary>
-        public static string getReginTwoStrings(string locales)
-        {
-            string[] parts = locales.Split('-');
-            return parts.Length > 1 ? parts[parts.Length - 1] : "";
-        }
-
-        /// <summary>
-        /// The language part of a culture name: "en" for "en-US".
-        /// </summary>
-        public static string getLangTwoStrings(string locales)
-        {
-            return locales.Split('-')[0];
-        }
-
         private static Stream GetAsset(string name)
         {
             return Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourcePrefix + name);

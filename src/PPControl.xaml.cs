@@ -347,21 +347,11 @@ namespace Sony.InstallerBootstrapper
             PPCheckboxText.Text = LocalizationProvider.Get("PPAccept");
             MixpanelCheckboxText.Text = LocalizationProvider.Get("MixpanelAccept");
             
-            var locales = LocalizationProvider.GetLocales();
-
-            var region = LocalizationProvider.getReginTwoStrings( locales );
-            var lang = LocalizationProvider.getLangTwoStrings(locales);
-
             var cultureParts = System.Globalization.CultureInfo.CurrentCulture.Name.Split(new char[] { '-' }, 2);
             var language = cultureParts[0];
-            // Empty for a culture name with no region part, such as "en" or the invariant culture.
-            var region_Split = cultureParts.Length > 1 ? cultureParts[1] : "";
 
-            var textRange2 = textRange;
-
-            // Replaces the document loaded just above, because textRange2 refers to the same
-            // TextRange object.
-            textRange2.Load(LocalizationProvider.GetNewPP(PPRegionManager.GetCategory(regionCode).ToString(), language), DataFormats.Rtf);
+            // Replaces the document loaded just above.
+            textRange.Load(LocalizationProvider.GetNewPP(PPRegionManager.GetCategory(regionCode).ToString(), language), DataFormats.Rtf);
 
             PPAcceptance.Visibility = PPRegionManager.DisplayConsentCheckbox(regionCategory) ? Visibility.Visible : Visibility.Hidden;
             MixpanelAcceptance.Visibility = PPRegionManager.DisplayMixpanelCheckbox(regionCategory) ? Visibility.Visible : Visibility.Hidden;
@@ -377,17 +367,16 @@ namespace Sony.InstallerBootstrapper
             mvm.NextText = PPRegionManager.NextButtonText(regionCode);
 
             regionCategory = PPRegionManager.GetCategory(regionCode);
-            var region_test = regionCategory.ToString();
 
             //Region Check
-            if ("JP".Equals(region_test))
+            if (regionCategory == PPRegionManager.RegionCategory.JP)
             {
                 MixpanelAcceptance.IsChecked = true;
                 MixpanelAccepted = true;
   
 
             }
-            else if ("EU".Equals(region_test))
+            else if (regionCategory == PPRegionManager.RegionCategory.EU)
             {
                 // EU hides the consent box, so acceptance is implied to keep Next enabled.
                 PPAccepted = true;

@@ -29,12 +29,5 @@ namespace Sony.InstallerBootstrapper.Tests
             Assert.Contains("EU region", Read(LocalizationProvider.GetNewPP("EU", "en")));
             Assert.Equal(Read(LocalizationProvider.GetPP()), Read(LocalizationProvider.GetNewPP("EU", "de")));
         }
-
-        [Fact]
-        public void ACultureNameSplitsIntoRegionAndLanguage()
-        {
-            Assert.Equal("US", LocalizationProvider.getReginTwoStrings("en-US"));
-            Assert.Equal("en", LocalizationProvider.getLangTwoStrings("en-US"));
-        }
     }
 }
