@@ -27,10 +27,10 @@ namespace Sony.InstallerBootstrapper
             this.mixpanelStr = mixpanelStr;
             InstallProgressBar.ValueChanged += InstallProgressBar_ValueChanged;
             CurrentTask.Text = LocalizationProvider.Get("ProgressDlgTitleInstalling");
-            MainViewModel.Instance().PropertyChanged += new PropertyChangedEventHandler(InstallProgressControl_PropertyChanged);
+            MainViewModel.Instance().PropertyChanged += InstallProgressControl_PropertyChanged;
         }
 
-        void InstallProgressControl_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        void InstallProgressControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals("Progress"))
             {
@@ -38,8 +38,8 @@ namespace Sony.InstallerBootstrapper
                 // callbacks, with the view model's Progress as both old and new value. The handler
                 // reads InstallProgressBar.Value, not the event args, so the bar must already
                 // reflect Progress.
-                InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
-                    InstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress))));
+                InstallerMain.BootstrapperDispatcher.Invoke(() =>
+                    InstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress)));
             }
         }
 

@@ -33,7 +33,7 @@ namespace Sony.InstallerBootstrapper
             MainViewModel.Bootstrapper.Engine.Log(LogLevel.Standard, "Got window close event!");
             // Closing is refused on either progress pane so the window cannot close mid-apply;
             // other panes close normally.
-            if (MainViewModel.Instance().CurrentView is Sony.InstallerBootstrapper.InstallProgressControl || MainViewModel.Instance().CurrentView is Sony.InstallerBootstrapper.UninstallProgressControl)
+            if (MainViewModel.Instance().CurrentView is InstallProgressControl || MainViewModel.Instance().CurrentView is UninstallProgressControl)
             {
                 MainViewModel.Bootstrapper.Engine.Log(LogLevel.Standard, "Cancelling window closure based on current control.");
                 e.Cancel = true;

@@ -180,12 +180,12 @@ namespace Sony.InstallerBootstrapper
                 case LaunchAction.Help:
                     // Help shows the help text, then ends the process with exit code 0 without
                     // showing the main window.
-                    InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                    InstallerMain.BootstrapperDispatcher.Invoke(() =>
                     {
                         MessageBox.Show(InstallerMain.HelpText);
                         InstallerMain.BootstrapperDispatcher.InvokeShutdown();
                         System.Environment.Exit(0);
-                    }));
+                    });
                     break;
                 case LaunchAction.Install:
                     Bootstrapper.Engine.Log(LogLevel.Standard, "test11");
@@ -296,10 +296,10 @@ namespace Sony.InstallerBootstrapper
                         if (greater)
                         {
                             Bootstrapper.Engine.Log(LogLevel.Standard, "New version already installed.");
-                            InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                            InstallerMain.BootstrapperDispatcher.Invoke(() =>
                             {
                                 NextText = LocalizationProvider.Get("VerifyReadyDlgRemove");
-                                CurrentView = new CannotInstallControl() ?? throw new NullReferenceException("Next view pane was null");
+                                CurrentView = new CannotInstallControl();
                                 CurrentView.Awake();
 
                                 MainView view = new MainView();
@@ -307,17 +307,17 @@ namespace Sony.InstallerBootstrapper
                                 view.DataContext = this;
                                 view.Closed += (object _sender, EventArgs _e) => { InstallerMain.BootstrapperDispatcher.InvokeShutdown(); };
                                 view.Show();
-                            }));
+                            });
                         }
                         else if (same)
                         {
                             Bootstrapper.Engine.Log(LogLevel.Standard, "Same version installed, display removing current version dialog.");
-                            InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                            InstallerMain.BootstrapperDispatcher.Invoke(() =>
                             {
                                 // Removal has no cache phase, so cache is marked complete in
                                 // advance. Execute progress then moves the bar from 50 to 100.
                                 cacheProgress = 100;
-                                CurrentView = new UninstallWelcomeControl() ?? throw new NullReferenceException("Next view pane was null");
+                                CurrentView = new UninstallWelcomeControl();
                                 CurrentView.Awake();
 
                                 MainView view = new MainView();
@@ -325,14 +325,14 @@ namespace Sony.InstallerBootstrapper
                                 view.DataContext = this;
                                 view.Closed += (object _sender, EventArgs _e) => { InstallerMain.BootstrapperDispatcher.InvokeShutdown(); };
                                 view.Show();
-                            }));
+                            });
                         }
                         else if(less)
                         {
                             Bootstrapper.Engine.Log(LogLevel.Standard, "Old version installed. Starting version up.");
-                            InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                            InstallerMain.BootstrapperDispatcher.Invoke(() =>
                             {
-                                CurrentView = new WelcomeControl() ?? throw new NullReferenceException("Next view pane was null");
+                                CurrentView = new WelcomeControl();
                                 CurrentView.Awake();
 
                                 MainView view = new MainView();
@@ -340,14 +340,14 @@ namespace Sony.InstallerBootstrapper
                                 view.DataContext = this;
                                 view.Closed += (object _sender, EventArgs _e) => { InstallerMain.BootstrapperDispatcher.InvokeShutdown(); };
                                 view.Show();
-                            }));
+                            });
                         }
                     }
                     else
                     {
-                        InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                        InstallerMain.BootstrapperDispatcher.Invoke(() =>
                         {
-                            CurrentView = new WelcomeControl() ?? throw new NullReferenceException("Next view pane was null");
+                            CurrentView = new WelcomeControl();
                             CurrentView.Awake();
 
                             MainView view = new MainView();
@@ -355,7 +355,7 @@ namespace Sony.InstallerBootstrapper
                             view.DataContext = this;
                             view.Closed += (object _sender, EventArgs _e) => { InstallerMain.BootstrapperDispatcher.InvokeShutdown(); };
                             view.Show();
-                        }));
+                        });
                     }
 
                     break;
@@ -370,19 +370,19 @@ namespace Sony.InstallerBootstrapper
                     if(Bootstrapper.Command.Display == Display.None || Bootstrapper.Command.Display == Display.Embedded)
                     {
                         //Don't show UI for silent installs!
-                        InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                        InstallerMain.BootstrapperDispatcher.Invoke(() =>
                         {
                             Bootstrapper.Engine.Log(LogLevel.Standard, "Received silent uninstall switch");
                             Instance().BeginUninstallation();
-                        }));
+                        });
                         IsSilent = true;
                     }
                     else
                     {
-                        InstallerMain.BootstrapperDispatcher.Invoke((Action)(() =>
+                        InstallerMain.BootstrapperDispatcher.Invoke(() =>
                         {
                             cacheProgress = 100;
-                            CurrentView = new UninstallWelcomeControl() ?? throw new NullReferenceException("Next view pane was null");
+                            CurrentView = new UninstallWelcomeControl();
                             CurrentView.Awake();
 
                             MainView view = new MainView();
@@ -390,7 +390,7 @@ namespace Sony.InstallerBootstrapper
                             view.DataContext = this;
                             view.Closed += (object _sender, EventArgs _e) => { InstallerMain.BootstrapperDispatcher.InvokeShutdown(); };
                             view.Show();
-                        }));
+                        });
                     }
                     break;
 
@@ -400,7 +400,7 @@ namespace Sony.InstallerBootstrapper
             }
         }
 
-        internal void OnDetectRelatedBundle(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.DetectRelatedBundleEventArgs e)
+        internal void OnDetectRelatedBundle(object sender, DetectRelatedBundleEventArgs e)
         {
             Bootstrapper.Engine.Log(LogLevel.Standard, "Detected related bundle: " + e.ProductCode + "," + e.Version);
             // The key is lower-cased so that OnPlanRelatedBundle can find it by bundle id.
@@ -412,7 +412,7 @@ namespace Sony.InstallerBootstrapper
             }
         }
 
-        internal void OnPlanRelatedBundle(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PlanRelatedBundleEventArgs e)
+        internal void OnPlanRelatedBundle(object sender, PlanRelatedBundleEventArgs e)
         {
             try
             {
@@ -429,8 +429,8 @@ namespace Sony.InstallerBootstrapper
                     {
                         try
                         {
-                            Microsoft.Deployment.WindowsInstaller.Installer.SetInternalUI(Microsoft.Deployment.WindowsInstaller.InstallUIOptions.Silent);
-                            Microsoft.Deployment.WindowsInstaller.Installer.ConfigureProduct(e.BundleId.ToUpper(), 0, Microsoft.Deployment.WindowsInstaller.InstallState.Absent, "");
+                            Installer.SetInternalUI(InstallUIOptions.Silent);
+                            Installer.ConfigureProduct(e.BundleId.ToUpper(), 0, InstallState.Absent, "");
                         }
                         catch(Exception) { }
                     }
@@ -481,8 +481,8 @@ namespace Sony.InstallerBootstrapper
             {
                 try
                 {
-                    Microsoft.Deployment.WindowsInstaller.Installer.SetInternalUI(Microsoft.Deployment.WindowsInstaller.InstallUIOptions.Silent);
-                    Microsoft.Deployment.WindowsInstaller.Installer.ConfigureProduct(code.ToString(), 0, Microsoft.Deployment.WindowsInstaller.InstallState.Absent, "");
+                    Installer.SetInternalUI(InstallUIOptions.Silent);
+                    Installer.ConfigureProduct(code, 0, InstallState.Absent, "");
                 }
                 catch (ArgumentException) { }
             }
@@ -521,7 +521,7 @@ namespace Sony.InstallerBootstrapper
                 using (FileStream fileStreamP = File.Open(recvSettingsPath, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     char[] updatedMixpanelFileContent = MixpanelFileContent.ToCharArray();
-                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length); ;
+                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length);
                 }
 
                 string recvSettingsPath2 = Path.GetFullPath(Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"..\Local\Sony\Catalyst Prepare\", "userLogActive"));
@@ -532,7 +532,7 @@ namespace Sony.InstallerBootstrapper
                 using (FileStream fileStreamP = File.Open(recvSettingsPath2, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     char[] updatedMixpanelFileContent = MixpanelFileContent.ToCharArray();
-                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length); ;
+                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length);
                 }
 
             }
@@ -547,7 +547,7 @@ namespace Sony.InstallerBootstrapper
                 using (FileStream fileStreamP = File.Open(recvSettingsPath2, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     char[] updatedMixpanelFileContent = MixpanelFileContent.ToCharArray();
-                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length); ;
+                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length);
                 }
 
                 //Edit
@@ -559,7 +559,7 @@ namespace Sony.InstallerBootstrapper
                 using (FileStream fileStreamP = File.Open(recvSettingsPath3, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     char[] updatedMixpanelFileContent = MixpanelFileContent.ToCharArray();
-                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length); ;
+                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length);
                 }
             }
             else
@@ -573,7 +573,7 @@ namespace Sony.InstallerBootstrapper
                 using (FileStream fileStreamP = File.Open(userLogActive, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     char[] updatedMixpanelFileContent = MixpanelFileContent.ToCharArray();
-                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length); ;
+                    fileStreamP.Write(Encoding.UTF8.GetBytes(updatedMixpanelFileContent), 0, updatedMixpanelFileContent.Length);
                 }
             }
 
@@ -591,18 +591,18 @@ namespace Sony.InstallerBootstrapper
             Bootstrapper.Engine.Plan(LaunchAction.Uninstall);
         }
 
-        internal void OnApplyComplete(object sender, Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ApplyCompleteEventArgs args)
+        internal void OnApplyComplete(object sender, ApplyCompleteEventArgs args)
         {
             ApplyStatus = args.Status;
             // Decimal form of 0x800704C2.
             if (args.Status == -2147023294) // 0x800704C2 is ERROR_CANCELLED - this means the user clicked "No" in UAC
             {
                 Bootstrapper.Engine.Log(LogLevel.Standard, @"User cancelled in UAC!");
-                InstallerMain.BootstrapperDispatcher.Invoke((Action)(() => {
+                InstallerMain.BootstrapperDispatcher.Invoke(() => {
                         Bootstrapper.Engine.Log(LogLevel.Standard, "Sending control change to dispatcher...");
-                        CurrentView = new InstallDoneControl() ?? throw new NullReferenceException("Next view pane was null");
+                        CurrentView = new InstallDoneControl();
                         CurrentView.Awake();
-                    }));
+                    });
             }
 
             // The bar is forced to 100 on every completion, success or failure, so it never stays
