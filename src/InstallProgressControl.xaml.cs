@@ -13,7 +13,7 @@ namespace Sony.InstallerBootstrapper
     public partial class InstallProgressControl : UserControl, IInstallerPane
     {
         /// <summary>
-        /// Holds the , mixpanel parameter
+        /// Holds the mixpanel parameter
         /// </summary>
         private string mixpanelStr;
 
