@@ -34,12 +34,10 @@ namespace Sony.InstallerBootstrapper
         {
             if (e.PropertyName.Equals("Progress"))
             {
-                // Reruns the bar handler on the UI thread, as Progress is raised from engine
-                // callbacks, with the view model's Progress as both old and new value. The handler
-                // reads InstallProgressBar.Value, not the event args, so the bar must already
-                // reflect Progress.
-                InstallerMain.BootstrapperDispatcher.Invoke(() =>
-                    InstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress)));
+                // Reruns the bar handler with the view model's Progress as both old and new value.
+                // The handler reads InstallProgressBar.Value, not the event args, so the bar must
+                // already reflect Progress.
+                InstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress));
             }
         }
 

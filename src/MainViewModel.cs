@@ -625,7 +625,9 @@ namespace Sony.InstallerBootstrapper
             set
             {
                 progress = value;
-                RaisePropertyChanged("Progress");
+                // Set from Burn's engine callbacks; raised on the UI thread, where the progress
+                // panes read their bars.
+                InstallerMain.BootstrapperDispatcher.Invoke(() => RaisePropertyChanged("Progress"));
             }
         }
         public bool NextVisible

@@ -26,9 +26,7 @@ namespace Sony.InstallerBootstrapper
         {
             if (e.PropertyName.Equals("Progress"))
             {
-                // Progress is raised from engine callbacks, so the bar is read on the UI thread.
-                InstallerMain.BootstrapperDispatcher.Invoke(() =>
-                    UninstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress)));
+                UninstallProgressBar_ValueChanged(sender, new RoutedPropertyChangedEventArgs<double>(MainViewModel.Instance().Progress, MainViewModel.Instance().Progress));
             }
         }
 
